@@ -351,7 +351,9 @@ namespace BrireTix.Fluvio
 			{
 				throw new ArgumentException("Emitter is null or already added to the fluid.");
 			}
-			return AddEmitter_INTERNAL_CALL(emitter);
+			emitter._emitterID = AddEmitter_INTERNAL_CALL(emitter);
+			emitter.fluid = this;
+			return emitter._emitterID;
 		}
 
 		/// <summary>
@@ -371,6 +373,7 @@ namespace BrireTix.Fluvio
 				throw new ArgumentException("Emitter is null or not added to the fluid.");
 			}
 			RemoveEmitter_INTERNAL_CALL(emitter);
+			emitter.fluid = null;
 		}
 
 		/// <summary>
@@ -386,7 +389,9 @@ namespace BrireTix.Fluvio
 			{
 				throw new ArgumentException("Attractor is null or already added to the fluid.");
 			}
-			return AddAttractor_INTERNAL_CALL(attractor);
+			attractor._attractorID = AddAttractor_INTERNAL_CALL(attractor);
+			attractor.fluid = this;
+			return attractor._attractorID;
 		}
 
 		/// <summary>
@@ -403,6 +408,7 @@ namespace BrireTix.Fluvio
 				throw new ArgumentException("Attractor is null or not added to the fluid.");
 			}
 			RemoveAttractor_INTERNAL_CALL(attractor);
+			attractor.fluid = null;
 		}
 
 		/// <summary>
@@ -418,7 +424,9 @@ namespace BrireTix.Fluvio
 			{
 				throw new ArgumentException("Plugin is null or already added to the fluid.");
 			}
-			return AddPlugin_INTERNAL_CALL(plugin);
+			plugin._pluginID = AddPlugin_INTERNAL_CALL(plugin);
+			plugin.fluid = this;
+			return plugin._pluginID;
 		}
 
 		/// <summary>
@@ -435,6 +443,7 @@ namespace BrireTix.Fluvio
 				throw new ArgumentException("Plugin is null or not added to the fluid.");
 			}
 			RemovePlugin_INTERNAL_CALL(plugin);
+			plugin.fluid = null;
 		}
 
 		/// <summary>
@@ -1998,13 +2007,13 @@ namespace BrireTix.Fluvio
 		}
 		
 		/// <summary>
-		/// Coroutine body for a delayed despawn; it waits the given time, then despawns only if the
-		/// copy it holds reports as not enabled.
+		/// Coroutine body for a delayed despawn; it waits the given time, then despawns the copy it
+		/// holds if that copy is live.
 		/// </summary>
 		internal IEnumerator DespawnParticle_INTERNAL_CALL(FluidParticle particle, float time)
 		{
 			yield return new WaitForSeconds(time);
-			if (!particle.enabled) {
+			if (particle.enabled) {
 				DespawnParticle(particle);
 			}
 		}

@@ -1,0 +1,29 @@
+using UnityEngine;
+
+namespace BrireTix.Fluvio.Plugins
+{
+	/// <summary>
+	/// A behaviour that a fluid starts, stops and drives.
+	/// </summary>
+	public class FluidPlugin : FluvioBase
+	{
+		private Fluid m_Fluid;
+
+		internal int _pluginID;
+
+		/// <summary>
+		/// Gets the fluid this plugin is added to, or null.
+		/// </summary>
+		public Fluid fluid
+		{
+			get
+			{
+				return m_Fluid;
+			}
+			internal set
+			{
+				m_Fluid = value;
+			}
+		}
+	}
+}
