@@ -147,24 +147,17 @@ namespace BrireTix.Fluvio.BroadPhase
 			if (ID >= m_OldPositions.Count)
 				return;
 
-			Vector3 oldPos = m_OldPositions[ID];
 			m_Proxies[ID] = position;
 
-			// A particle is refiled only after it has moved more than one cell size from its last
-			// filed position. Smaller drifts leave it in its old cell, and the cell-wide query
-			// margin covers them.
-			if ((position - oldPos).sqrMagnitude > m_CellSizeSq)
+			// A particle is refiled as soon as it enters another cell: a query reads only the 27
+			// cells around its own position, so a proxy left in its old cell could be missed.
+			if (m_Grid.GetIndex(ref position) != m_Indices[ID])
 			{
-				if (m_Grid.GetIndex(ref position) != m_Indices[ID])
-				{
-					m_Grid.Remove(ID, m_Indices[ID]);
-					m_Indices[ID] = m_Grid.Add(ID, ref position);
-                    m_Version++;
-				}
-				// The reference point is reset even when the cell is unchanged, so the next check
-				// measures from here.
-				m_OldPositions[ID] = position;
+				m_Grid.Remove(ID, m_Indices[ID]);
+				m_Indices[ID] = m_Grid.Add(ID, ref position);
+                m_Version++;
 			}
+			m_OldPositions[ID] = position;
 		}
 
 		public void Rebalance()

@@ -123,31 +123,25 @@ namespace BrireTix.Fluvio.BroadPhase
 
         byte GetXIndex(ref Vector3 position, ref Vector3 offset, float cellSpace, byte width)
         {
-            // The offset is subtracted before dividing, and the result is then clamped, so
-            // positions beyond the far edge land in the last cell.
-            return Clamp((byte)((position.x - offset.x) / cellSpace), 0, (byte)(width - 1));
+            // The offset is subtracted before dividing, and the result is clamped before the cast
+            // to byte, so positions beyond the far edge land in the last cell and positions before
+            // the near edge in the first.
+            return (byte)Mathf.Clamp((position.x - offset.x) / cellSpace, 0, width - 1);
         }
 
         byte GetYIndex(ref Vector3 position, ref Vector3 offset, float cellSpace, byte height)
         {
-            return Clamp((byte)((position.y - offset.y) / cellSpace), 0, (byte)(height - 1));
+            return (byte)Mathf.Clamp((position.y - offset.y) / cellSpace, 0, height - 1);
         }
 
         byte GetZIndex(ref Vector3 position, ref Vector3 offset, float cellSpace, byte depth)
         {
-            return Clamp((byte)((position.z - offset.z) / cellSpace), 0, (byte)(depth - 1));
+            return (byte)Mathf.Clamp((position.z - offset.z) / cellSpace, 0, depth - 1);
         }
 
         int GetIndex(byte x, byte y, byte z, byte w, byte dh)
         {
             return x + (w * (y + (dh * z)));
-        }
-
-        static byte Clamp(byte value, byte min, byte max)
-        {
-            return (value < min) ? min
-                 : (value > max) ? max
-                 : value;
         }
 
         static byte Max(byte value1, byte value2)
