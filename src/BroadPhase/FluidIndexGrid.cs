@@ -82,9 +82,10 @@ namespace BrireTix.Fluvio.BroadPhase
 					// The grid is centred on the transform and then shifted by the offset. With
 					// size 10 at the origin and no offset, it starts at (-5, -5, -5).
 					Vector3 startingPos = m_Position - new Vector3(m_TreeSize * 0.5f, m_TreeSize * 0.5f, m_TreeSize * 0.5f) + m_GridOffset;
+					// The cells are emptied first: a cell's capacity can't be set below its count.
+					m_Grid.Clear();
 					m_Grid.Initialize(startingPos, m_Fluid.smoothingDistance, product.x, product.y, product.z, 
 						m_Fluid.maxInteractions, useHeightInArray);
-					m_Grid.Clear();
 					m_Indices.Clear();
 					for (int i = 0; i < m_Proxies.Count; ++i)
 					{

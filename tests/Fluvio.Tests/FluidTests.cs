@@ -11,7 +11,7 @@ namespace Fluvio.Tests
 		public void BroadPhaseSettingsResetAndRefile()
 		{
 			var fluid = NewFluid();
-			var emitter = NewEmitter(fluid, 20, 100f, Vector3.zero);
+			var emitter = NewEmitter(fluid, 150, 100f, Vector3.zero);
 			Play(5);
 			int resets = 0;
 			fluid.OnResetObject += f => { resets++; Assert.Same(fluid, f); };
