@@ -2,7 +2,6 @@ using UnityEngine;
 
 namespace BrireTix.Fluvio.Attractors
 {
-	[AddComponentMenu("Fluvio/Attractors/Fluid Attractor")]
 	/// <summary>
 	/// Pulls the particles of the fluid it is added to towards its position; a negative strength
 	/// pushes them away.

@@ -3,7 +3,6 @@ using UnityEngine;
 
 namespace BrireTix.Fluvio.Emitters
 {
-	[AddComponentMenu("Fluvio/Emitters/Fluid Emitter")]
 	/// <summary>
 	/// Emits particles into the fluid it is added to, from its own position.
 	/// </summary>

@@ -3,7 +3,6 @@ using UnityEngine;
 
 namespace BrireTix.Fluvio.Plugins
 {
-	[AddComponentMenu("Fluvio/Plugins/Fluid Particle Renderer")]
 	/// <summary>
 	/// Shows the fluid's live particles through the ParticleSystem on its own GameObject, one
 	/// system particle each.

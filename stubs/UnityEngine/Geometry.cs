@@ -64,12 +64,6 @@ namespace UnityEngine
 	/// </summary>
 	public struct Plane
 	{
-		public Plane(Vector3 normal, float distance)
-		{
-			this.normal = normal;
-			this.distance = distance;
-		}
-
 		public Vector3 normal { get; set; }
 		public float distance { get; set; }
 	}
@@ -100,12 +94,8 @@ namespace UnityEngine
 	/// </summary>
 	public static class Mathf
 	{
-		public const float PI = (float)Math.PI;
-
 		public static int Min(int a, int b) { return Math.Min(a, b); }
-		public static float Min(float a, float b) { return Math.Min(a, b); }
 		public static float Max(float a, float b) { return Math.Max(a, b); }
-		public static float Sqrt(float f) { return (float)Math.Sqrt(f); }
 		public static float Clamp(float value, float min, float max) { return Math.Clamp(value, min, max); }
 	}
 }

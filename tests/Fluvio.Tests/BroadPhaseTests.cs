@@ -51,24 +51,6 @@ namespace Fluvio.Tests
 			Assert.Equal(new[] { 0, 1, 5, 6, 25, 26, 30, 31 }, found.OrderBy(i => i));
 		}
 
-		private static List<int> Query(FluidIndexGrid grid, Vector3 position)
-		{
-			var found = new Found();
-			grid.Query(found, ref position, 0.4f);
-			return found.ids;
-		}
-
-		private sealed class Found : BrireTix.Fluvio.ObjectModel.IFluidTreeQueryCallback
-		{
-			public readonly List<int> ids = new List<int>();
-
-			public bool FluidTreeQueryCallback(int proxyID)
-			{
-				ids.Add(proxyID);
-				return true;
-			}
-		}
-
 		[Theory]
 		[InlineData(FluidAxes.XY)]
 		[InlineData(FluidAxes.XZ)]

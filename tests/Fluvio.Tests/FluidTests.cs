@@ -23,31 +23,13 @@ namespace Fluvio.Tests
 			emitter.emissionRate = 0f;
 			int id = fluid.SpawnParticle(emitter, new Vector3(0f, 3.5f, 0f), Vector3.zero).Value._proxyID;
 			Play(1);
-			Assert.Contains(id, Query(fluid, new Vector3(0f, 3.5f, 0f)));
-			Assert.DoesNotContain(id, Query(fluid, new Vector3(0f, 1.9f, 0f)));
+			Assert.Contains(id, Query(fluid._broadPhase, new Vector3(0f, 3.5f, 0f)));
+			Assert.DoesNotContain(id, Query(fluid._broadPhase, new Vector3(0f, 1.9f, 0f)));
 
 			fluid.broadPhaseOffset = new Vector3(0f, 1f, 0f);
 			fluid.smoothingDistance = 0.5f;
 			fluid.ResetObject();
 			Assert.Equal(4, resets);
-		}
-
-		private static int[] Query(Fluid fluid, Vector3 position)
-		{
-			var found = new Found();
-			fluid._broadPhase.Query(found, ref position, fluid.smoothingDistance);
-			return found.ids.ToArray();
-		}
-
-		private sealed class Found : BrireTix.Fluvio.ObjectModel.IFluidTreeQueryCallback
-		{
-			public readonly System.Collections.Generic.List<int> ids = new System.Collections.Generic.List<int>();
-
-			public bool FluidTreeQueryCallback(int proxyID)
-			{
-				ids.Add(proxyID);
-				return true;
-			}
 		}
 
 		[Fact]

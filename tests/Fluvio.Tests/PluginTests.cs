@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using BrireTix.Fluvio;
@@ -125,18 +124,9 @@ namespace Fluvio.Tests
 			Assert.Same(materials, renderer.sharedMaterials);
 
 			var bare = NewFluid("Bare");
-			var error = new StringWriter();
-			TextWriter standardError = Console.Error;
-			Console.SetError(error);
-			try
-			{
-				Assert.Null(bare.material);
-			}
-			finally
-			{
-				Console.SetError(standardError);
-			}
-			Assert.Contains("No particle renderer found", error.ToString());
+			Material found = material;
+			Assert.Contains("No particle renderer found", ErrorsOf(() => found = bare.material));
+			Assert.Null(found);
 		}
 	}
 }

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using UnityEngine;
 using BrireTix.Fluvio;
 using BrireTix.Fluvio.Attractors;
@@ -22,18 +21,7 @@ namespace Fluvio.Tests
 
 		private static string LoggedWhileLoading(FluvioBase target, string json)
 		{
-			var error = new StringWriter();
-			TextWriter standardError = Console.Error;
-			Console.SetError(error);
-			try
-			{
-				FluvioSerialization.Deserialize(target, json);
-			}
-			finally
-			{
-				Console.SetError(standardError);
-			}
-			return error.ToString();
+			return ErrorsOf(() => FluvioSerialization.Deserialize(target, json));
 		}
 
 		[Fact]

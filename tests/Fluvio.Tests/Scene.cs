@@ -1,8 +1,11 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using BrireTix.Fluvio;
 using BrireTix.Fluvio.Emitters;
+using BrireTix.Fluvio.ObjectModel;
 using Xunit;
 
 // The stand-in engine keeps static state (time, the scene's objects).
@@ -44,6 +47,46 @@ namespace Fluvio.Tests
 		protected static FluidParticle[] Live(Fluid fluid)
 		{
 			return fluid.particles.Where(p => p.enabled).ToArray();
+		}
+
+		/// <summary>
+		/// The proxies a broad phase query around the position reports.
+		/// </summary>
+		protected static List<int> Query(IFluidBroadPhase broadPhase, Vector3 position)
+		{
+			var found = new Found();
+			broadPhase.Query(found, ref position, 0f);
+			return found.ids;
+		}
+
+		private sealed class Found : IFluidTreeQueryCallback
+		{
+			public readonly List<int> ids = new List<int>();
+
+			public bool FluidTreeQueryCallback(int proxyID)
+			{
+				ids.Add(proxyID);
+				return true;
+			}
+		}
+
+		/// <summary>
+		/// What the action logs as errors.
+		/// </summary>
+		protected static string ErrorsOf(Action action)
+		{
+			var error = new StringWriter();
+			TextWriter standardError = Console.Error;
+			Console.SetError(error);
+			try
+			{
+				action();
+			}
+			finally
+			{
+				Console.SetError(standardError);
+			}
+			return error.ToString();
 		}
 
 		public void Dispose()
