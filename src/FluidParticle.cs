@@ -41,9 +41,6 @@ namespace BrireTix.Fluvio
 			_position = position;
 			_velocity = Vector3.zero;
 			_force = force;
-			_density = 0f;
-			_pressure = 0f;
-			_neighborCount = 0;
 			_smoothingDistance = emitter.fluid.smoothingDistance;
 		}
 	}

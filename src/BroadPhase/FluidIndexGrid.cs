@@ -23,7 +23,6 @@ namespace BrireTix.Fluvio.BroadPhase
 
 		private Vector3 m_Position;
 		private float m_CellSize;
-		private float m_CellSizeSq;
         private long m_Version;
 
 		public FluidIndexGrid(Fluid fluid)
@@ -78,7 +77,6 @@ namespace BrireTix.Fluvio.BroadPhase
 					m_GridOffset = m_Fluid.broadPhaseOffset;
 					m_TreeSize = treeSize;
 					m_CellSize = cellSize;
-					m_CellSizeSq = cellSize * cellSize;
 					// The grid is centred on the transform and then shifted by the offset. With
 					// size 10 at the origin and no offset, it starts at (-5, -5, -5).
 					Vector3 startingPos = m_Position - new Vector3(m_TreeSize * 0.5f, m_TreeSize * 0.5f, m_TreeSize * 0.5f) + m_GridOffset;
@@ -105,7 +103,6 @@ namespace BrireTix.Fluvio.BroadPhase
 				m_GridOffset = m_Fluid.broadPhaseOffset;
 				m_TreeSize = treeSize;
 				m_CellSize = cellSize;
-				m_CellSizeSq = cellSize * cellSize;
 				Vector3 startingPos = m_Position - new Vector3(m_TreeSize * 0.5f, m_TreeSize * 0.5f, m_TreeSize * 0.5f) + m_GridOffset;
 				m_Grid = new IndexGrid<int>(startingPos, m_Fluid.smoothingDistance, product.x, product.y, product.z, 
 					m_Fluid.maxInteractions, useHeightInArray);

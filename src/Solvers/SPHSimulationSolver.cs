@@ -30,7 +30,6 @@ namespace BrireTix.Fluvio.Solvers
 		public SPHSimulationSolver(Fluid fluid)
 		{
 			m_Fluid = fluid;
-			SetCellSpace(fluid);
 		}
 
 		/// <summary>
