@@ -1665,20 +1665,21 @@ namespace BrireTix.Fluvio
 		
 		/// <summary>
 		/// Resizes the pool to the sum of all live emitters' maxParticles, dropping destroyed
-		/// emitters from the list on the way. The loop runs backwards so RemoveAt does not skip the
-		/// next entry.
+		/// emitters from the list on the way and setting each remaining ID to its list position.
+		/// After a RemoveAt the index steps back so the next entry is not skipped.
 		/// </summary>
 		internal void AllocateParticles()
 		{
 			int particles = 0;
-			for (int i = m_Emitters.Count - 1; i >= 0; i--)
+			for (int i = 0; i < m_Emitters.Count; i++)
 			{
 				if (!m_Emitters[i])
 				{
-					m_Emitters.RemoveAt(i);
+					m_Emitters.RemoveAt(i--);
 				}
 				else
 				{
+					m_Emitters[i]._emitterID = i;
 					// In editor optimization mode each emitter gets its maxParticles divided by
 					// _editorDownsample, using integer division. Example: maxParticles 1000 with
 					// downsample 2 gives 500, and 3 with downsample 2 gives 1.
@@ -1779,8 +1780,8 @@ namespace BrireTix.Fluvio
 
 		/// <summary>
 		/// Removes by cached index if it is in range, otherwise by reference. Destroyed emitters
-		/// are then dropped, and the remaining IDs are rewritten to match list positions. The list
-		/// is walked backwards so RemoveAt is safe.
+		/// are then dropped, and the remaining IDs are rewritten to match list positions. After a
+		/// RemoveAt the index steps back so the next entry is not skipped.
 		/// </summary>
 		internal void RemoveEmitter_INTERNAL_CALL(FluidEmitter emitter)
 		{
@@ -1793,11 +1794,11 @@ namespace BrireTix.Fluvio
 				m_Emitters.Remove(emitter);
 			}
 			//Rebalance indices
-			for (int i = m_Emitters.Count - 1; i >= 0; i--)
+			for (int i = 0; i < m_Emitters.Count; i++)
 			{
 				if (!m_Emitters[i])
 				{
-					m_Emitters.RemoveAt(i);
+					m_Emitters.RemoveAt(i--);
 				}
 				else
 				{
@@ -1871,11 +1872,11 @@ namespace BrireTix.Fluvio
 				m_Plugins.Remove(plugin);
 			}
 			// Rebalance indices
-			for (int i = m_Plugins.Count - 1; i >= 0; i--)
+			for (int i = 0; i < m_Plugins.Count; i++)
 			{
 				if (!m_Plugins[i])
 				{
-					m_Plugins.RemoveAt(i);
+					m_Plugins.RemoveAt(i--);
 				}
 				else
 				{
@@ -2007,14 +2008,14 @@ namespace BrireTix.Fluvio
 		}
 		
 		/// <summary>
-		/// Coroutine body for a delayed despawn; it waits the given time, then despawns the copy it
-		/// holds if that copy is live.
+		/// Coroutine body for a delayed despawn; it waits the given time, then despawns the particle
+		/// in the copy's pool slot if that slot is still live, so a repeated call despawns once.
 		/// </summary>
 		internal IEnumerator DespawnParticle_INTERNAL_CALL(FluidParticle particle, float time)
 		{
 			yield return new WaitForSeconds(time);
-			if (particle.enabled) {
-				DespawnParticle(particle);
+			if (particle._proxyID < _particles.Count && _particles[particle._proxyID].enabled) {
+				DespawnParticle(_particles[particle._proxyID]);
 			}
 		}
 		

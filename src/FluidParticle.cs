@@ -33,6 +33,36 @@ namespace BrireTix.Fluvio
 		}
 
 		/// <summary>
+		/// Gets or sets the particle's position. Put an updated copy back with the fluid's SetParticle.
+		/// </summary>
+		public Vector3 position
+		{
+			get
+			{
+				return _position;
+			}
+			set
+			{
+				_position = value;
+			}
+		}
+
+		/// <summary>
+		/// Gets or sets the particle's velocity. Put an updated copy back with the fluid's SetParticle.
+		/// </summary>
+		public Vector3 velocity
+		{
+			get
+			{
+				return _velocity;
+			}
+			set
+			{
+				_velocity = value;
+			}
+		}
+
+		/// <summary>
 		/// Makes the particle live at the position, starting to move with the force.
 		/// </summary>
 		internal void Initialize(FluidEmitter emitter, ref Vector3 position, ref Vector3 force)

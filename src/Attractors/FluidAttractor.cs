@@ -1,4 +1,5 @@
 using UnityEngine;
+using BrireTix.FluvioInternal;
 
 namespace BrireTix.Fluvio.Attractors
 {
@@ -6,6 +7,7 @@ namespace BrireTix.Fluvio.Attractors
 	/// Pulls the particles of the fluid it is added to towards its position; a negative strength
 	/// pushes them away.
 	/// </summary>
+	[FluvioDocumentationName("BrireTix.Fluvio.Attractors.FluidAttractor")]
 	public class FluidAttractor : FluvioBase
 	{
 		[SerializeField]

@@ -1,11 +1,13 @@
 using System.Collections.Generic;
 using UnityEngine;
+using BrireTix.FluvioInternal;
 
 namespace BrireTix.Fluvio.Emitters
 {
 	/// <summary>
 	/// Emits particles into the fluid it is added to, from its own position.
 	/// </summary>
+	[FluvioDocumentationName("BrireTix.Fluvio.Emitters.FluidEmitter")]
 	public class FluidEmitter : FluvioBase
 	{
 		[SerializeField]

@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using BrireTix.FluvioInternal;
 
 namespace BrireTix.Fluvio.Plugins
 {
@@ -7,6 +8,7 @@ namespace BrireTix.Fluvio.Plugins
 	/// Shows the fluid's live particles through the ParticleSystem on its own GameObject, one
 	/// system particle each.
 	/// </summary>
+	[FluvioDocumentationName("BrireTix.Fluvio.Plugins.FluidParticleRenderer")]
 	public class FluidParticleRenderer : FluidPlugin
 	{
 		[SerializeField]

@@ -1,10 +1,12 @@
 using UnityEngine;
+using BrireTix.FluvioInternal;
 
 namespace BrireTix.Fluvio.Plugins
 {
 	/// <summary>
 	/// A behaviour that a fluid starts, stops and drives.
 	/// </summary>
+	[FluvioDocumentationName("BrireTix.Fluvio.Plugins.FluidPlugin")]
 	public class FluidPlugin : FluvioBase
 	{
 		private Fluid m_Fluid;

@@ -31,8 +31,8 @@ namespace Fluvio.Tests
 			Assert.Equal(50, fluid.GetParticles(new FluidParticle[80]));
 			Assert.Equal(fluid.particleMass * 50, fluid.fluidMass);
 			Bounds bounds = fluid.GetFluidBounds();
-			Assert.All(Live(fluid), p => Assert.True(p._position.x >= bounds.min.x && p._position.y >= bounds.min.y && p._position.z >= bounds.min.z
-				&& p._position.x <= bounds.max.x && p._position.y <= bounds.max.y && p._position.z <= bounds.max.z));
+			Assert.All(Live(fluid), p => Assert.True(p.position.x >= bounds.min.x && p.position.y >= bounds.min.y && p.position.z >= bounds.min.z
+				&& p.position.x <= bounds.max.x && p.position.y <= bounds.max.y && p.position.z <= bounds.max.z));
 		}
 
 		[Fact]
@@ -51,11 +51,14 @@ namespace Fluvio.Tests
 			Assert.Throws<ArgumentException>(() => fluid.DespawnParticle(fluid.GetParticle(particle._proxyID)));
 			Assert.Equal(particle._proxyID, fluid.SpawnParticle(emitter, Vector3.zero, Vector3.zero).Value._proxyID);
 
-			fluid.DespawnParticle(Live(fluid)[0], 0.1f);
+			FluidParticle delayed = Live(fluid)[0];
+			fluid.DespawnParticle(delayed, 0.1f);
+			fluid.DespawnParticle(delayed, 0.1f);
 			Play(4);
 			Assert.Equal(10, fluid.activeParticleCount);
 			Play(2);
 			Assert.Equal(9, fluid.activeParticleCount);
+			Assert.Equal(9, Live(fluid).Length);
 		}
 
 		[Fact]
@@ -83,6 +86,18 @@ namespace Fluvio.Tests
 			Assert.Equal(1, fluid.emitterCount);
 			Assert.Equal(new[] { first }, fluid.emitters);
 			Assert.Throws<ArgumentException>(() => fluid.RemoveEmitter(second));
+
+			// A destroyed emitter dropped by a reallocation, then by a removal: the IDs follow.
+			var more = Enumerable.Range(0, 5).Select(i => NewEmitter(fluid, 5, 0f, Vector3.zero)).ToArray();
+			UnityEngine.Object.Destroy(more[0].gameObject);
+			more[1].maxParticles = 7;
+			Play(1);
+			fluid.RemoveEmitter(more[1]);
+			Assert.Equal(new[] { first, more[2], more[3], more[4] }, fluid.emitters);
+			UnityEngine.Object.Destroy(more[2].gameObject);
+			fluid.RemoveEmitter(first);
+			fluid.RemoveEmitter(more[3]);
+			Assert.Equal(new[] { more[4] }, fluid.emitters);
 		}
 	}
 }

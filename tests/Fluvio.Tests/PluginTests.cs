@@ -73,6 +73,13 @@ namespace Fluvio.Tests
 			fluid.RemovePlugin(plugin);
 			Assert.Null(plugin.fluid);
 			Assert.Equal(1, fluid.pluginCount);
+
+			var more = Enumerable.Range(0, 3).Select(i => new GameObject("Plugin").AddComponent<FluidPlugin>()).ToArray();
+			Array.ForEach(more, p => fluid.AddPlugin(p));
+			UnityEngine.Object.Destroy(more[0].gameObject);
+			fluid.RemovePlugin(renderer);
+			fluid.RemovePlugin(more[1]);
+			Assert.Equal(new[] { more[2] }, fluid.plugins);
 		}
 
 		[Fact]
