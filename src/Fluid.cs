@@ -624,9 +624,9 @@ namespace BrireTix.Fluvio
 		/// <param name="ID">ID.</param>
 		public FluidParticle GetParticle(int ID)
 		{
-			if (ID < 0 || ID > _particles.Count)
+			if (ID < 0 || ID >= _particles.Count)
 			{
-				throw new IndexOutOfRangeException("ID < 0 || ID > _particles.Count");
+				throw new IndexOutOfRangeException("ID < 0 || ID >= _particles.Count");
 			}
 			return _particles[ID];
 		}
@@ -671,9 +671,9 @@ namespace BrireTix.Fluvio
 		/// <param name="ID">ID.</param>
 		public void SetParticle(FluidParticle particle, int ID)
 		{
-			if (ID < 0 || ID > _particles.Count)
+			if (ID < 0 || ID >= _particles.Count)
 			{
-				throw new IndexOutOfRangeException("ID < 0 || ID > _particles.Count");
+				throw new IndexOutOfRangeException("ID < 0 || ID >= _particles.Count");
 			}
 			_particles[ID] = particle;
 		}

@@ -23,6 +23,8 @@ namespace BrireTix.Fluvio.BroadPhase
 
 		private Vector3 m_Position;
 		private float m_CellSize;
+		private FluidAxes m_Dimensions;
+		private int m_MaxInteractions;
         private long m_Version;
 
 		public FluidIndexGrid(Fluid fluid)
@@ -66,17 +68,21 @@ namespace BrireTix.Fluvio.BroadPhase
 
 			if (m_Grid != null)
 			{
-				// The grid is rebuilt only when its origin, size or cell size has changed;
-				// otherwise calling Initialize again keeps the existing filing.
+				// The grid is rebuilt only when its origin, size, cell size, axes or cell capacity
+				// has changed; otherwise calling Initialize again keeps the existing filing.
 				if (m_GridOffset != m_Fluid.broadPhaseOffset ||
 					m_Position != m_Fluid.cachedTransform.position ||
 					m_TreeSize != treeSize ||
-					m_CellSize != cellSize)
+					m_CellSize != cellSize ||
+					m_Dimensions != m_Fluid.dimensions ||
+					m_MaxInteractions != m_Fluid.maxInteractions)
 				{
 					m_Position = m_Fluid.cachedTransform.position;
 					m_GridOffset = m_Fluid.broadPhaseOffset;
 					m_TreeSize = treeSize;
 					m_CellSize = cellSize;
+					m_Dimensions = m_Fluid.dimensions;
+					m_MaxInteractions = m_Fluid.maxInteractions;
 					// The grid is centred on the transform and then shifted by the offset. With
 					// size 10 at the origin and no offset, it starts at (-5, -5, -5).
 					Vector3 startingPos = m_Position - new Vector3(m_TreeSize * 0.5f, m_TreeSize * 0.5f, m_TreeSize * 0.5f) + m_GridOffset;
@@ -103,6 +109,8 @@ namespace BrireTix.Fluvio.BroadPhase
 				m_GridOffset = m_Fluid.broadPhaseOffset;
 				m_TreeSize = treeSize;
 				m_CellSize = cellSize;
+				m_Dimensions = m_Fluid.dimensions;
+				m_MaxInteractions = m_Fluid.maxInteractions;
 				Vector3 startingPos = m_Position - new Vector3(m_TreeSize * 0.5f, m_TreeSize * 0.5f, m_TreeSize * 0.5f) + m_GridOffset;
 				m_Grid = new IndexGrid<int>(startingPos, m_Fluid.smoothingDistance, product.x, product.y, product.z, 
 					m_Fluid.maxInteractions, useHeightInArray);
@@ -122,8 +130,8 @@ namespace BrireTix.Fluvio.BroadPhase
 
 		public void RemoveProxy(int ID)
 		{
-			// Removing a proxy shifts every later ID down by one, but the grid cells still hold
-			// the old IDs of those proxies.
+			// Removing a proxy shifts every later ID down by one, so each later proxy is refiled
+			// under its new ID.
 			if (ID < m_Proxies.Count)
 			{
 				m_Proxies.RemoveAt(ID);
@@ -132,6 +140,12 @@ namespace BrireTix.Fluvio.BroadPhase
 			{
 				m_Grid.Remove(ID, m_Indices[ID]);
 				m_Indices.RemoveAt(ID);
+				for (int i = ID; i < m_Indices.Count; ++i)
+				{
+					Vector3 p = m_Proxies[i];
+					m_Grid.Remove(i + 1, m_Indices[i]);
+					m_Indices[i] = m_Grid.Add(i, ref p);
+				}
 			}
 			if (ID < m_OldPositions.Count)
 			{
@@ -188,6 +202,8 @@ namespace BrireTix.Fluvio.BroadPhase
 			{
 				for (int i = m_Indices.Count - 1; i >= count; --i)
 				{
+					// A dropped proxy leaves its cell too.
+					m_Grid.Remove(i, m_Indices[i]);
 					m_Indices.RemoveAt(i);
 				}
 			}

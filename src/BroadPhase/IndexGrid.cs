@@ -44,14 +44,15 @@ namespace BrireTix.Fluvio.BroadPhase
 
             int gridLength = m_Width * m_Height * m_Depth;
             // Array.Resize keeps the existing cell lists. Only the cells that already exist get
-            // their capacity reset; new ones stay null until Add creates them.
+            // their capacity reset, never below what they hold; new ones stay null until Add
+            // creates them.
             Array.Resize(ref m_Grid, gridLength);
             
             for (int i = 0; i < gridLength; ++i)
             {
                 if (m_Grid[i] != null)
                 {
-                    m_Grid[i].Capacity = m_BucketSize;
+                    m_Grid[i].Capacity = Math.Max(m_BucketSize, m_Grid[i].Count);
                 }
             }
         }
@@ -151,8 +152,8 @@ namespace BrireTix.Fluvio.BroadPhase
 
         Bounds GetBoundingBox(byte x, byte y, byte z, float cellSpace, ref Vector3 offset)
         {
-            Vector3 topLeft = new Vector3(x * cellSpace, y * cellSpace, z * cellSpace) + offset;
-            return new Bounds(topLeft, new Vector3(cellSpace, cellSpace, cellSpace));
+            Vector3 center = new Vector3((x + 0.5f) * cellSpace, (y + 0.5f) * cellSpace, (z + 0.5f) * cellSpace) + offset;
+            return new Bounds(center, new Vector3(cellSpace, cellSpace, cellSpace));
         }
 
         public int DrawDebug(Plane[] frustrum, Material material, Color color, FluidAxes axes, Vector3 position)

@@ -49,6 +49,16 @@ namespace Fluvio.Tests
 			var corner = new Vector3(0.2f, 0.2f, 0.2f);
 			grid.Query(ref corner, found);
 			Assert.Equal(new[] { 0, 1, 5, 6, 25, 26, 30, 31 }, found.OrderBy(i => i));
+
+			// A cell holding more than the bucket size survives a second Initialize.
+			for (int i = 0; i < 4; i++)
+			{
+				grid.Add(id++, ref middle);
+			}
+			grid.Initialize(Vector3.zero, 1f, 5f, 5f, 5f, 4, false);
+			found.Clear();
+			grid.Query(ref middle, found);
+			Assert.Equal(31, found.Count);
 		}
 
 		[Theory]
@@ -82,7 +92,7 @@ namespace Fluvio.Tests
 		}
 
 		[Fact]
-		public void ProxiesRefileOnEnteringAnotherCellAndRebuildOnlyOnChange()
+		public void ProxiesRefileOnEnteringAnotherCellOrShiftingAndRebuildOnlyOnChange()
 		{
 			var fluid = NewFluid();
 			fluid.smoothingDistance = 0.4f;
@@ -109,6 +119,14 @@ namespace Fluvio.Tests
 			grid.Initialize(fluid);
 			Assert.Equal(version + 1, grid.version);
 			Assert.Contains(id, Query(grid, new Vector3(0.45f, 0.2f, 0.2f)));
+
+			// Removing a proxy refiles the later ones under their shifted IDs; dropped ones leave.
+			var far = new Vector3(1.5f, 0.2f, 0.2f);
+			grid.AddProxy(ref far);
+			grid.RemoveProxy(id);
+			Assert.Equal(new[] { 0 }, Query(grid, far));
+			grid.SetCapacity(0);
+			Assert.Empty(Query(grid, far));
 		}
 	}
 }
