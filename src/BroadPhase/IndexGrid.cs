@@ -36,9 +36,9 @@ namespace BrireTix.Fluvio.BroadPhase
             // Each cell count is cut to a byte and kept at least 1. A count at or above 256 does
             // not fit in a byte and will not come out as intended. For example, size 10 with cell
             // size 0.5 gives 20 cells.
-            m_Width = Max((byte)(w / cellSpace), (byte)1);
-            m_Height = Max((byte)(h / cellSpace), (byte)1);
-            m_Depth = Max((byte)(d / cellSpace), (byte)1);
+            m_Width = Max((byte)(w / cellSpace), 1);
+            m_Height = Max((byte)(h / cellSpace), 1);
+            m_Depth = Max((byte)(d / cellSpace), 1);
 
             m_UseHeightInArray = useHeightInArray;
 
@@ -156,13 +156,12 @@ namespace BrireTix.Fluvio.BroadPhase
             return new Bounds(center, new Vector3(cellSpace, cellSpace, cellSpace));
         }
 
-        public int DrawDebug(Plane[] frustrum, Material material, Color color, FluidAxes axes, Vector3 position)
+        public int DrawDebug(Plane[] frustum, Material material, Color color, FluidAxes axes, Vector3 position)
         {
-            Vector3 pos = position;
             material.SetPass(0);
             GL.Color(color);
             GL.Begin(GL.LINES);
-            int count = Draw(frustrum, axes, ref pos);
+            int count = Draw(frustum, axes, ref position);
             GL.End();
             return count;
         }
@@ -172,19 +171,17 @@ namespace BrireTix.Fluvio.BroadPhase
             int count = 0;
 
             byte w = m_Width;
-            // Here d holds the height and h the depth, so the choice of stride below is the same
-            // as in GetIndex.
-            byte d = m_Height;
-            byte h = m_Depth;
+            byte h = m_Height;
+            byte d = m_Depth;
             FixedArray8<Vector3> transformedPoints = new FixedArray8<Vector3>();
             bool useHeightInArray = m_UseHeightInArray;
             float cellSpace = m_CellSpace;
             Vector3 offset = m_Offset;
             for (byte i = 0; i < w; ++i)
             {
-                for (byte j = 0; j < d; ++j)
+                for (byte j = 0; j < h; ++j)
                 {
-                    for (byte k = 0; k < h; ++k)
+                    for (byte k = 0; k < d; ++k)
                     {
                         Bounds bounds = GetBoundingBox(i, j, k, cellSpace, ref offset);
                         switch (axes)
@@ -209,7 +206,7 @@ namespace BrireTix.Fluvio.BroadPhase
                             continue;
                         }
 
-                        int index = GetIndex(i, j, k, w, useHeightInArray ? d : h);
+                        int index = GetIndex(i, j, k, w, useHeightInArray ? h : d);
                         var list = m_Grid[index];
                         if (list != null && list.Count > 0)
                         {
