@@ -1945,10 +1945,10 @@ namespace BrireTix.Fluvio
 			}
 			else
 			{
-				// rpop marks where this search began, so the second pass after wrapping stops
+				// searchStart marks where this search began, so the second pass after wrapping stops
 				// before slots the first pass already checked. Example: with 10 particles and
 				// m_Ptr at 6, the first pass scans 6..9 and the second scans 0..5.
-				int rpop = Mathf.Min(m_Ptr, _particles.Count);
+				int searchStart = Mathf.Min(m_Ptr, _particles.Count);
 				while (m_Ptr < _particles.Count)
 				{
 					FluidParticle particle = _particles[m_Ptr];
@@ -1966,7 +1966,7 @@ namespace BrireTix.Fluvio
 					m_Ptr++;
 				}
 				m_Ptr = 0;
-				while (m_Ptr < rpop)
+				while (m_Ptr < searchStart)
 				{
 					FluidParticle particle = _particles[m_Ptr];
 					if (!particle._emitter)

@@ -44,25 +44,25 @@ namespace BrireTix.Fluvio.BroadPhase
 			float treeSize = Mathf.Max(1e-5f, m_Fluid.broadPhaseSize);
 			float cellSize = m_Fluid.smoothingDistance;
 
-			Vector3 product  = new Vector3(treeSize, treeSize, treeSize);
+			Vector3 gridSize = new Vector3(treeSize, treeSize, treeSize);
 			bool useHeightInArray = false;
 			switch (m_Fluid.dimensions)
 			{
 				case FluidAxes.XY:
 					// On a 2D fluid the flat axis is one cell thick, so every particle shares that
 					// layer.
-					product.z = cellSize;
+					gridSize.z = cellSize;
 					break;
 
 				case FluidAxes.XZ:
-					product.y = cellSize;
+					gridSize.y = cellSize;
 					// For XZ the middle index spans the flat axis, so IndexGrid is told to stride
 					// by height rather than depth.
 					useHeightInArray = true;
 					break;
 
 				case FluidAxes.YZ:
-					product.x = cellSize;
+					gridSize.x = cellSize;
 					break;
 			}
 
@@ -88,7 +88,7 @@ namespace BrireTix.Fluvio.BroadPhase
 					Vector3 startingPos = m_Position - new Vector3(m_TreeSize * 0.5f, m_TreeSize * 0.5f, m_TreeSize * 0.5f) + m_GridOffset;
 					// The cells are emptied first: a cell's capacity can't be set below its count.
 					m_Grid.Clear();
-					m_Grid.Initialize(startingPos, m_Fluid.smoothingDistance, product.x, product.y, product.z, 
+					m_Grid.Initialize(startingPos, m_Fluid.smoothingDistance, gridSize.x, gridSize.y, gridSize.z, 
 						m_Fluid.maxInteractions, useHeightInArray);
 					m_Indices.Clear();
 					for (int i = 0; i < m_Proxies.Count; ++i)
@@ -112,7 +112,7 @@ namespace BrireTix.Fluvio.BroadPhase
 				m_Dimensions = m_Fluid.dimensions;
 				m_MaxInteractions = m_Fluid.maxInteractions;
 				Vector3 startingPos = m_Position - new Vector3(m_TreeSize * 0.5f, m_TreeSize * 0.5f, m_TreeSize * 0.5f) + m_GridOffset;
-				m_Grid = new IndexGrid<int>(startingPos, m_Fluid.smoothingDistance, product.x, product.y, product.z, 
+				m_Grid = new IndexGrid<int>(startingPos, m_Fluid.smoothingDistance, gridSize.x, gridSize.y, gridSize.z, 
 					m_Fluid.maxInteractions, useHeightInArray);
                 m_Version++;
 			}
