@@ -208,8 +208,8 @@ public static class FluvioSerialization
 
                 // The constructor derives extents as half the size, so a saved size of (4, 2, 2)
                 // gives extents (2, 1, 1).
-                Bounds Bounds = new Bounds(center, size);
-                fInfo.SetValue(instance, Bounds);
+                Bounds bounds = new Bounds(center, size);
+                fInfo.SetValue(instance, bounds);
             }
             else if (value is Rect)
             {
@@ -282,8 +282,8 @@ public static class FluvioSerialization
                     size.y = Convert.ToSingle(dict[fInfo.Name + ".size.y"]);
                     size.z = Convert.ToSingle(dict[fInfo.Name + ".size.z"]);
 
-                    Bounds Bounds = new Bounds(center, size);
-                    fInfo.SetValue(instance, Bounds);
+                    Bounds bounds = new Bounds(center, size);
+                    fInfo.SetValue(instance, bounds);
                 }
                 else if (value is Rect)
                 {

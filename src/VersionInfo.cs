@@ -150,15 +150,15 @@ public sealed class VersionInfo
     {
         StringBuilder sb = new StringBuilder();
         // The null character is not lowercase, so the first character never gets a leading space.
-        char self = Convert.ToChar(0);
+        char previous = Convert.ToChar(0);
         foreach (char next in input)
             {
-                if (Char.IsLower(self) && Char.IsUpper(next))
+                if (Char.IsLower(previous) && Char.IsUpper(next))
                 {
                     sb.Append(' ');
                 }
                 sb.Append(next);
-                self = next;
+                previous = next;
             }
         return sb.ToString();
     }

@@ -143,8 +143,8 @@ namespace BrireTix.Fluvio.BroadPhase
 
             // Obtain the last item in the list
 
-            TKey keyT = mKeys[mItems.Count - 1];
-            TValue item = mItems[mItems.Count - 1];
+            TKey lastKey = mKeys[mItems.Count - 1];
+            TValue lastItem = mItems[mItems.Count - 1];
 
             // Delete the last item from the list
             mKeys.RemoveAt(mItems.Count - 1);
@@ -179,14 +179,14 @@ namespace BrireTix.Fluvio.BroadPhase
 
                     // An equal key stops the descent, so among equal keys the moved pair settles
                     // as high as it can.
-                    if (mKeys[j].CompareTo(keyT) >= 0)
+                    if (mKeys[j].CompareTo(lastKey) >= 0)
                         break;
                     mKeys[i] = mKeys[j];
                     mItems[i] = mItems[j];
                     i = j;
                 }
-                mKeys[i] = keyT;
-                mItems[i] = item;
+                mKeys[i] = lastKey;
+                mItems[i] = lastItem;
             }
 
             return rootItem;
